@@ -97,7 +97,7 @@ namespace NeuralNetwork.NumSharp
                 while (true)
                 {
                     int fin = start + batchSize;
-                    if (x == null || y == null)
+                    if (x is null || y is null)
                     {
                         break;
                     }
@@ -108,7 +108,7 @@ namespace NeuralNetwork.NumSharp
                     ytrain = y[start + ":" + fin];
                     yield return new WaitForEndOfFrame();
 
-                    if (xtrain == null)
+                    if (xtrain is null)
                     {
                         break;
                     }
@@ -125,7 +125,7 @@ namespace NeuralNetwork.NumSharp
                         }
                         else
                         {
-                            if (lastLayer.Output == null)
+                            if (lastLayer.Output is null)
                             {
                                 breakit = true;
                                 break;
@@ -145,7 +145,7 @@ namespace NeuralNetwork.NumSharp
                         break;
 
                     NDArray outs = lastLayer.Output;
-                    if (ytrain == null || ytrain == null)
+                    if (ytrain is null || ytrain is null)
                     {
                         break;
                     }
@@ -160,7 +160,7 @@ namespace NeuralNetwork.NumSharp
                     }
                     yield return new WaitForEndOfFrame();
 
-                    if (ytrain == null)
+                    if (ytrain is null)
                     {
                         break;
                     }
@@ -178,7 +178,7 @@ namespace NeuralNetwork.NumSharp
                             if (layer.Activation != null)
                             {
                                 layer.Activation.Backward(curGradOutput);
-                                if (layer.Activation.InputGrad == null)
+                                if (layer.Activation.InputGrad is null)
                                 {
                                     breakit = true;
                                     break;
@@ -201,7 +201,7 @@ namespace NeuralNetwork.NumSharp
                             layer.InputGrad = np.dot(curGradOutput, weightsT);
                             yield return new WaitForEndOfFrame();
 
-                            if (layer.Input == null)
+                            if (layer.Input is null)
                             {
                                 breakit = true;
                                 break;
@@ -214,7 +214,7 @@ namespace NeuralNetwork.NumSharp
                             layer.Backward(curGradOutput);
                         }
 
-                        if (layer.InputGrad == null)
+                        if (layer.InputGrad is null)
                         {
                             breakit = true;
                             break;

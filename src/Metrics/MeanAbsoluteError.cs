@@ -19,7 +19,7 @@ namespace NeuralNetwork.NumSharp.Metrics
             int[] shapes = new int[shapesCount];
             for (int i = 0; i < shapesCount; i++)
             {
-                shapes[i] = array.shape[i];
+                shapes[i] = (int)array.shape[i];
             }
             NDArray flatBuf = array.flat;
             double[] data = new double[flatBuf.size];

@@ -42,7 +42,7 @@ namespace NeuralNetwork.NumSharp.Optimizers
                 shapes = new int[shapesCount];
                 for (int i = 0; i < shapesCount; i++)
                 {
-                    shapes[i] = array.shape[i];
+                    shapes[i] = (int)array.shape[i];
                 }
             }
 
@@ -50,7 +50,7 @@ namespace NeuralNetwork.NumSharp.Optimizers
             
             if(buffSize != flatBuf.size)
             {
-                buffSize = flatBuf.size;
+                buffSize = (int)flatBuf.size;
                 data = new double[flatBuf.size];
             }
 
