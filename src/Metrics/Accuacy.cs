@@ -10,10 +10,10 @@ namespace NeuralNetwork.NumSharp.Metrics
 
         public override NDArray Calculate(NDArray preds, NDArray labels)
         {
-            // argmax without an axis gives one flattened index for the whole array. The result is
-            // 1 when both maxima sit at the same position, otherwise 0.
-            int a = np.argmax(preds);
-            int b = np.argmax(labels);
+            // argmax along axis 1 gives each row's class. The result is the share of rows whose
+            // classes match.
+            NDArray a = np.argmax(preds, 1);
+            NDArray b = np.argmax(labels, 1);
             NDArray acc = (NDArray)(a == b);
             return np.mean(acc);
         }
