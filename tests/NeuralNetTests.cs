@@ -1,0 +1,53 @@
+using System.Collections;
+using NeuralNetwork.NumSharp;
+using NeuralNetwork.NumSharp.Cost;
+using NeuralNetwork.NumSharp.Layers;
+using NeuralNetwork.NumSharp.Metrics;
+using NeuralNetwork.NumSharp.Optimizers;
+using NumSharp;
+using Xunit;
+
+public class NeuralNetTests
+{
+    static readonly NDArray X = np.array(new float[,] { { 0, 0 }, { 0, 1 }, { 1, 0 }, { 1, 1 } });
+    static readonly NDArray Y = np.array(new float[,] { { 0 }, { 1 }, { 1 }, { 1 } });
+
+    static NeuralNet NewNet()
+    {
+        np.random.seed(1);
+        NeuralNet net = new NeuralNet(new Adam(0.1f), new MeanSquaredError(), new BinaryAccuacy());
+        net.Add(new FullyConnected(2, 4, new Sigmoid()));
+        net.Add(new FullyConnected(4, 1, new Sigmoid()));
+        return net;
+    }
+
+    static void Run(IEnumerator coroutine)
+    {
+        while (coroutine.MoveNext())
+        {
+        }
+    }
+
+    [Fact]
+    public void TrainLowersTheLoss()
+    {
+        NeuralNet net = NewNet();
+        float before = (float)net.Cost.Forward(net.Predict(X), Y);
+
+        Run(net.Train(X, Y, 50, 2));
+
+        Assert.True((float)net.Cost.Forward(net.Predict(X), Y) < before / 2);
+        Assert.Throws<System.Exception>(() => new NeuralNet(null, new MeanSquaredError()));
+        Assert.Throws<System.Exception>(() => new NeuralNet(new Adam(), null));
+    }
+
+    [Fact]
+    public void MetricsScoreTheirRows()
+    {
+        NDArray preds = np.array(new float[,] { { 0.6f, 0.4f }, { 0.1f, 0.9f } });
+        NDArray labels = np.array(new float[,] { { 1, 0 }, { 0, 1 } });
+        Assert.Equal(1.0, (double)new Accuacy().Calculate(preds, labels), 5);
+        Assert.Equal(0.5, (double)new Accuacy().Calculate(preds, np.array(new float[,] { { 1, 0 }, { 1, 0 } })), 5);
+        Assert.Equal(1.5, (double)new MeanAbsoluteError().Calculate(np.array(new float[] { 1, 3 }), np.array(new float[] { 2, 1 })), 5);
+    }
+}
