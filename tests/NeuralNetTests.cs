@@ -48,6 +48,7 @@ public class NeuralNetTests
         NDArray labels = np.array(new float[,] { { 1, 0 }, { 0, 1 } });
         Assert.Equal(1.0, (double)new Accuacy().Calculate(preds, labels), 5);
         Assert.Equal(0.5, (double)new Accuacy().Calculate(preds, np.array(new float[,] { { 1, 0 }, { 1, 0 } })), 5);
+        Assert.Equal(0.75, (double)new BinaryAccuacy().Calculate(preds, np.array(new float[,] { { 1, 0 }, { 0, 0 } })), 5);
         Assert.Equal(1.5, (double)new MeanAbsoluteError().Calculate(np.array(new float[] { 1, 3 }), np.array(new float[] { 2, 1 })), 5);
     }
 }

@@ -13,7 +13,9 @@ namespace NeuralNetwork.NumSharp.Metrics
 
         public override NDArray Calculate(NDArray preds, NDArray labels)
         {
-            return null;
+            // An output counts when, rounded at 0.5, it equals its label.
+            NDArray hits = (NDArray)(np.round(preds) == labels);
+            return np.mean(hits);
         }
     }
 }
