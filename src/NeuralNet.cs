@@ -90,6 +90,7 @@ namespace NeuralNetwork.NumSharp
             for (int i = 1; i <= numIterations; i++)
             {
                 int start = 0;
+                System.Diagnostics.Stopwatch epochWatch = System.Diagnostics.Stopwatch.StartNew();
                 batchLoss.Clear();
                 batchMetrics.Clear();
                 // A break in this loop only ends the current epoch. The next epoch starts again
@@ -244,6 +245,12 @@ namespace NeuralNetwork.NumSharp
                 // Adds one entry per epoch: the batch average rounded to 2 decimals.
                 if(batchMetrics.Count > 0)
                     TrainingMetrics.Add(calcMetrics && Metric != null ? (float)Math.Round(batchMetrics.Average(), 2) : 0f);
+                if (batchLoss.Count > 0)
+                {
+                    float epochLoss = (float)Math.Round(batchLoss.Average(), 2);
+                    TrainingLoss.Add(epochLoss);
+                    EpochEnd?.Invoke(this, new EpochEndEventArgs(i, epochLoss, batchMetrics.Count > 0 ? TrainingMetrics.Last() : 0f, epochWatch.ElapsedMilliseconds));
+                }
             }
 
             IsTraining = false;

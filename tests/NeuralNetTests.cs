@@ -1,4 +1,6 @@
 using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
 using NeuralNetwork.NumSharp;
 using NeuralNetwork.NumSharp.Cost;
 using NeuralNetwork.NumSharp.Layers;
@@ -33,10 +35,17 @@ public class NeuralNetTests
     {
         NeuralNet net = NewNet();
         float before = (float)net.Cost.Forward(net.Predict(X), Y);
+        List<EpochEndEventArgs> ends = new List<EpochEndEventArgs>();
+        net.EpochEnd += (sender, end) => ends.Add(end);
 
-        Run(net.Train(X, Y, 50, 2));
+        Run(net.Train(X, Y, 50, 2, true));
 
         Assert.True((float)net.Cost.Forward(net.Predict(X), Y) < before / 2);
+        Assert.Equal(Enumerable.Range(1, 50), ends.Select(end => end.Epoch));
+        Assert.Equal(net.TrainingLoss, ends.Select(end => end.Loss));
+        Assert.Equal(net.TrainingMetrics, ends.Select(end => end.Metric));
+        Assert.True(net.TrainingLoss.Last() < net.TrainingLoss.First());
+        Assert.Equal(1f, net.TrainingMetrics.Last());
         Assert.Throws<System.Exception>(() => new NeuralNet(null, new MeanSquaredError()));
         Assert.Throws<System.Exception>(() => new NeuralNet(new Adam(), null));
     }
