@@ -60,4 +60,22 @@ public class NeuralNetTests
         Assert.Equal(0.75, (double)new BinaryAccuacy().Calculate(preds, np.array(new float[,] { { 1, 0 }, { 0, 0 } })), 5);
         Assert.Equal(1.5, (double)new MeanAbsoluteError().Calculate(np.array(new float[] { 1, 3 }), np.array(new float[] { 2, 1 })), 5);
     }
+
+    [Fact]
+    public void AdamStepsAgainstTheGradientAtTheDecayedRate()
+    {
+        Assert.IsType<Adam>(BaseOptimizer.Get("adam"));
+        Assert.Null(BaseOptimizer.Get("sgd"));
+
+        Adam adam = new Adam(0.1f, decayRate: 1f);
+        FullyConnected layer = new FullyConnected(1, 1);
+        layer.Parameters["w"] = np.array(new double[,] { { 1 } });
+        layer.Grads["w"] = np.array(new double[,] { { 0.5 } });
+
+        adam.Update(1, layer);
+
+        // At iteration 1 the bias-corrected step is 1, times 0.1 / (1 + 1·1).
+        Assert.Equal(0.95, (double)layer.Parameters["w"][0, 0], 4);
+        Assert.Equal(0.1f, adam.LearningRate);
+    }
 }

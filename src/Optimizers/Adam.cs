@@ -84,10 +84,10 @@ namespace NeuralNetwork.NumSharp.Optimizers
 
         public override void Update(int iteration, BaseLayer layer)
         {
-            // The reduced rate is written back to LearningRate, so each call starts from the rate
-            // the previous call left.
+            // The step at this iteration uses the decayed rate. LearningRate itself stays as set.
+            float rate = LearningRate;
             if (DecayRate > 0f)
-                LearningRate *= (float)1.0 / (1 + DecayRate * iteration);
+                rate *= (float)1.0 / (1 + DecayRate * iteration);
 
             // Iterates over a snapshot, because the loop writes back into layer.Parameters.
             foreach (KeyValuePair<string, NDArray> kvp in layer.Parameters.ToList()) 
@@ -124,7 +124,7 @@ namespace NeuralNetwork.NumSharp.Optimizers
                 sq = np.sqrt(v_cap);
 
                 // Epsilon (1e-7) keeps the step finite when v_cap is zero.
-                layer.Parameters[paramName] = param - LearningRate * m_cap / (sq + Epsilon);
+                layer.Parameters[paramName] = param - rate * m_cap / (sq + Epsilon);
             }
         }
     }
