@@ -258,8 +258,8 @@ namespace NeuralNetwork.NumSharp
         }
 
         /// <summary>
-        /// These fields are shared by Train and ForwardPredict. Calling Predict while Train is
-        /// suspended at a yield changes lastLayer under it.
+        /// These fields are Train's. ForwardPredict keeps its own last layer, so Predict may run
+        /// while Train is suspended at a yield.
         /// </summary>
         BaseLayer lastLayer;
         NDArray curGradOutput;
@@ -275,7 +275,7 @@ namespace NeuralNetwork.NumSharp
         /// </summary>
         NDArray ForwardPredict(NDArray x)
         {
-            lastLayer = null;
+            BaseLayer lastLayer = null;
             foreach (BaseLayer layer in Layers)
             {
                 if (lastLayer == null)

@@ -78,4 +78,18 @@ public class NeuralNetTests
         Assert.Equal(0.95, (double)layer.Parameters["w"][0, 0], 4);
         Assert.Equal(0.1f, adam.LearningRate);
     }
+
+    [Fact]
+    public void PredictBetweenTrainingFramesLeavesTrainingWhole()
+    {
+        NeuralNet net = NewNet();
+        IEnumerator training = net.Train(X, Y, 5, 2);
+
+        while (training.MoveNext())
+        {
+            Assert.Equal(new long[] { 4, 1 }, net.Predict(X).shape);
+        }
+
+        Assert.Equal(5, net.TrainingLoss.Count);
+    }
 }
