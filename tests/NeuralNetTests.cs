@@ -92,4 +92,26 @@ public class NeuralNetTests
 
         Assert.Equal(5, net.TrainingLoss.Count);
     }
+
+    [Fact]
+    public void ClearBeforeSaveKeepsOnlyParameters()
+    {
+        NeuralNet net = NewNet();
+        Run(net.Train(X, Y, 2, 2, true));
+        double[] predicted = net.Predict(X).ToArray<double>();
+
+        net.ClearBeforeSave();
+
+        Assert.Empty(net.TrainingLoss);
+        Assert.Empty(net.TrainingMetrics);
+        Assert.Null(net.Metric);
+        foreach (BaseLayer layer in net.Layers)
+        {
+            Assert.True(layer.Input is null && layer.Output is null && layer.OutputPredict is null && layer.InputGrad is null);
+            Assert.Empty(layer.Grads);
+            Assert.True(layer.Activation.Output is null && layer.Activation.OutputPredict is null && layer.Activation.InputGrad is null);
+            Assert.Single(layer.Parameters);
+        }
+        Assert.Equal(predicted, net.Predict(X).ToArray<double>());
+    }
 }
