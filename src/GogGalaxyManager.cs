@@ -124,6 +124,7 @@ public class GogGalaxyManager : MonoBehaviour
             return;
         }
 
+        ListenersDispose();
         GalaxyInstance.Shutdown(true);
     }
     

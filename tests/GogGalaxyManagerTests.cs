@@ -57,4 +57,50 @@ public class GogGalaxyManagerTests
         Assert.False(GogGalaxyManager.IsInitialized());
         UnityEngine.Object.Destroy(manager.gameObject);
     }
+
+    [Fact]
+    public void QueuedAchievementsUnlockOnceStatsAreRetrieved()
+    {
+        GogGalaxyManager manager = NewManager("client");
+        manager.Init();
+        manager.AddAchievementToQueue("first");
+        manager.AddAchievementToQueue("second");
+        manager.AddAchievementToQueue("first");
+
+        string log = Logged(() =>
+        {
+            manager.SetAchievement("early");
+            for (int frame = 0; frame < 4; frame++)
+            {
+                manager.gameObject.SendMessage("Update");
+            }
+        });
+
+        Assert.Contains("Achievement early could not be unlocked", log);
+        Assert.Equal(2, log.Split("Trying to unlock achievement first").Length);
+        Assert.Contains("Achievement \"first\" unlocked", log);
+        Assert.Contains("Achievement \"second\" unlocked", log);
+        UnityEngine.Object.Destroy(manager.gameObject);
+    }
+
+    [Fact]
+    public void DestroyShutsDownSoANewManagerCanStart()
+    {
+        GogGalaxyManager manager = NewManager("client");
+        manager.Init();
+        GogGalaxyManager second = NewManager("client");
+        second.Init();
+        Assert.True(GogGalaxyManager.IsInitialized());
+        manager.gameObject.SendMessage("Update");
+
+        UnityEngine.Object.Destroy(manager.gameObject);
+
+        Assert.False(GogGalaxyManager.IsInitialized());
+        Assert.Null(manager.authListener);
+        Assert.Throws<Galaxy.Api.GalaxyInstance.Error>(() => Galaxy.Api.GalaxyInstance.ProcessData());
+        GogGalaxyManager next = NewManager("client");
+        next.Init();
+        Assert.True(GogGalaxyManager.IsInitialized());
+        UnityEngine.Object.Destroy(next.gameObject);
+    }
 }
