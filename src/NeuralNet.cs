@@ -196,6 +196,7 @@ namespace NeuralNetwork.NumSharp
                             if (weightsT.Shape[0] != curGradOutput.Shape[1])
                             {
                                 UnityEngine.Debug.LogError("WTF in ML");
+                                IsTraining = false;
                                 yield break;
                             }
 
