@@ -64,20 +64,14 @@ namespace NeuralNetwork.NumSharp.Optimizers
                 data[i] = Math.Sqrt((float)data[i]);
             }
 
-            ar = new NDArray(data);
-            ar = ar.reshape(shapes);
-
-            return ar;
+            return new NDArray(data).reshape(shapes);
         }
 
         string paramName = string.Empty;
         string varName = string.Empty ;
-        NDArray ar;
         NDArray m_cap;
         NDArray v_cap;
         NDArray sq;
-        NDArray vs_new;
-        NDArray ms_new;
 
         NDArray grad;
         NDArray param;
@@ -87,7 +81,7 @@ namespace NeuralNetwork.NumSharp.Optimizers
             // The step at this iteration uses the decayed rate. LearningRate itself stays as set.
             float rate = LearningRate;
             if (DecayRate > 0f)
-                rate *= (float)1.0 / (1 + DecayRate * iteration);
+                rate *= 1f / (1 + DecayRate * iteration);
 
             // Iterates over a snapshot, because the loop writes back into layer.Parameters.
             foreach (KeyValuePair<string, NDArray> kvp in layer.Parameters.ToList()) 
@@ -102,14 +96,12 @@ namespace NeuralNetwork.NumSharp.Optimizers
                 // that.
                 if (!ms.ContainsKey(varName))
                 {
-                    ms_new = np.zeros(param.shape);
-                    ms[varName] = ms_new;
+                    ms[varName] = np.zeros(param.shape);
                 }
 
                 if (!vs.ContainsKey(varName))
                 {
-                    vs_new = np.zeros(param.shape);
-                    vs[varName] = vs_new;
+                    vs[varName] = np.zeros(param.shape);
                 }
 
                 ms[varName] = Beta1 * ms[varName] + (1 - Beta1) * grad;
