@@ -14,7 +14,7 @@ namespace NeuralNetwork.NumSharp.Metrics
             // classes match.
             NDArray a = np.argmax(preds, 1);
             NDArray b = np.argmax(labels, 1);
-            NDArray acc = (NDArray)(a == b);
+            NDArray acc = a == b;
             return np.mean(acc);
         }
     }

@@ -14,7 +14,7 @@ namespace NeuralNetwork.NumSharp.Metrics
         public override NDArray Calculate(NDArray preds, NDArray labels)
         {
             // An output counts when, rounded at 0.5, it equals its label.
-            NDArray hits = (NDArray)(np.round(preds) == labels);
+            NDArray hits = np.round(preds) == labels;
             return np.mean(hits);
         }
     }
